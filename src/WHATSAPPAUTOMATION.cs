@@ -42,6 +42,7 @@ namespace SoltaNex
         private static int profileSsn = 4;
         private static string profilePath = @"C:\WhatsAppSession";
         private static string driverbasepath = @"C:\SLNREPORTS";
+        private static string whatsappurl = "https://web.whatsapp.com/";
        
         public static string initializewhatsapp()
         {
@@ -63,6 +64,7 @@ namespace SoltaNex
                 profilePath = ini.IniReadValue("AJB", "WASPROFILEPATH");
                 profileSsn = Convert.ToInt32(ini.IniReadValue("AJB", "WASPROFILESSN"));
                 firmname = ini.IniReadValue("AJB", "FIRMNAME");
+                whatsappurl = ini.IniReadValue("AJB", "WASURL");
                
                 speedtype = ini.IniReadValue("AJB", "WASPEEDTYPE");
                 switch (speedtype)
@@ -151,7 +153,7 @@ namespace SoltaNex
                 }
                 driver = new ChromeDriver(chromeService, options);
                 wait = new WebDriverWait(driver, TimeSpan.FromSeconds(sessionExists ? 90 : 120));
-                driver.Navigate().GoToUrl("https://web.whatsapp.com/");
+                driver.Navigate().GoToUrl(whatsappurl);
 
                 if (forceQR || !sessionExists)
                 {
