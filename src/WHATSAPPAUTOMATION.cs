@@ -1137,6 +1137,8 @@ namespace SoltaNex
         {
             try
             {
+                  dlac.CreateConnection();
+                  con = new SqlConnection(dlac.SqlCon.ConnectionString);
                 cmd = new SqlCommand("CALLSMSAPI", con);
                   cmd.CommandType = CommandType.StoredProcedure;
                   cmd.Parameters.AddWithValue("@MessageType", passdefmsgtype);
@@ -1178,6 +1180,8 @@ namespace SoltaNex
         {
             try
             {
+                  dlac.CreateConnection();
+                  con = new SqlConnection(dlac.SqlCon.ConnectionString);
                 cmd = new SqlCommand("CALLSMSAPI", con);
                   cmd.CommandType = CommandType.StoredProcedure;
                   cmd.Parameters.AddWithValue("@MessageType", passdefmsgtype);
@@ -1219,6 +1223,8 @@ namespace SoltaNex
         {
             try
             {
+                  dlac.CreateConnection();
+                  con = new SqlConnection(dlac.SqlCon.ConnectionString);
                 cmd = new SqlCommand("CALLSMSAPI", con);
                   cmd.CommandType = CommandType.StoredProcedure;
                   cmd.Parameters.AddWithValue("@MessageType", passdefmsgtype);
@@ -1516,6 +1522,8 @@ namespace SoltaNex
         {
             try
             {
+                  dlac.CreateConnection();
+                  con = new SqlConnection(dlac.SqlCon.ConnectionString);
                 cmd = new SqlCommand("CALLSMSAPI", con);
                   cmd.CommandType = CommandType.StoredProcedure;
                   cmd.Parameters.AddWithValue("@MessageType", passdefmsgtype);
@@ -1557,6 +1565,8 @@ namespace SoltaNex
         {
             try
             {
+                  dlac.CreateConnection();
+                  con = new SqlConnection(dlac.SqlCon.ConnectionString);
                   cmd = new SqlCommand("CALLSMSAPI", con);
                   cmd.CommandType = CommandType.StoredProcedure;
                   cmd.Parameters.AddWithValue("@MessageType", passdefmsgtype);
@@ -1598,6 +1608,8 @@ namespace SoltaNex
         {
             try
             {
+                  dlac.CreateConnection();
+                  con = new SqlConnection(dlac.SqlCon.ConnectionString);
                   cmd = new SqlCommand("CALLSMSAPI", con);
                   cmd.CommandType = CommandType.StoredProcedure;
                   cmd.Parameters.AddWithValue("@MessageType", passdefmsgtype);
