@@ -15,13 +15,13 @@ namespace SoltaNex.Tests
     public class ServiceFixture : IDisposable
     {
         public readonly string Profile;
+        readonly string work = Path.Combine(Path.GetTempPath(), "soltanex-tests-" + Guid.NewGuid().ToString("N"));
         readonly string outbox = Environment.GetEnvironmentVariable("WHATSAPP_OUTBOX");
         const string LogFile = @"C:\SLNREPORTS\WAPPLOG.txt";
         bool signedIn;
 
         public ServiceFixture()
         {
-            string work = Path.Combine(Path.GetTempPath(), "soltanex-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(work);
             Profile = Path.Combine(work, "WhatsAppSession");
             string ini = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AJB.ini"));
@@ -121,6 +121,11 @@ namespace SoltaNex.Tests
             return dlac.SqlCon;
         }
 
-        public void Dispose() => WHATSAPPAUTOMATION.disposewhatsapp();
+        public void Dispose()
+        {
+            WHATSAPPAUTOMATION.disposewhatsapp();
+            Directory.SetCurrentDirectory(Path.GetTempPath());
+            Directory.Delete(work, true);
+        }
     }
 }
