@@ -23,7 +23,7 @@ namespace SoltaNex
                 string line = raw.Trim();
                 if (line.StartsWith("[") && line.EndsWith("]"))
                     section = line.Substring(1, line.Length - 2).Trim();
-                else if (line.Length > 0 && !line.StartsWith(";") && line.Contains("=")
+                else if (!line.StartsWith(";") && line.Contains("=")
                     && string.Equals(section, Section, StringComparison.OrdinalIgnoreCase)
                     && string.Equals(line.Substring(0, line.IndexOf('=')).Trim(), Key, StringComparison.OrdinalIgnoreCase))
                     return line.Substring(line.IndexOf('=') + 1).Trim();

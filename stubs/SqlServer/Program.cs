@@ -38,12 +38,13 @@ async Task Serve(TcpClient client)
     {
         while (await ReadMessage(stream) is (byte type, byte[] message))
         {
+            int headers = type is 0x01 or 0x03 ? BitConverter.ToInt32(message, 0) : 0;  // ALL_HEADERS of a batch or RPC
             byte[] reply = type switch
             {
                 0x12 => PreLogin(),
                 0x10 => Login(packetSize = BitConverter.ToInt32(message, 8)),
-                0x01 => Batch(Encoding.Unicode.GetString(message, BitConverter.ToInt32(message, 0), message.Length - BitConverter.ToInt32(message, 0))),
-                0x03 => Rpc(new BinaryReader(new MemoryStream(message, BitConverter.ToInt32(message, 0), message.Length - BitConverter.ToInt32(message, 0)))),
+                0x01 => Batch(Encoding.Unicode.GetString(message, headers, message.Length - headers)),
+                0x03 => Rpc(new BinaryReader(new MemoryStream(message, headers, message.Length - headers))),
                 0x06 => Done(0xFD, 0x20, 0),
                 _ => throw new NotSupportedException($"TDS message type 0x{type:X2}"),
             };
@@ -94,7 +95,7 @@ static byte[] Login(int packetSize)
     var w = Tokens();
     EnvChange(w, 1, "SOLTANEX", "master");
     w.Write((byte)0xE3); w.Write((ushort)8); w.Write((byte)7);  // collation: Latin1_General_CI_AS, code page 1252
-    w.Write((byte)5); w.Write(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }); w.Write((byte)0);
+    w.Write((byte)5); w.Write(Collation()); w.Write((byte)0);
     EnvChange(w, 4, packetSize.ToString(), "4096");
     string program = "SoltaNex SQL stand-in";
     w.Write((byte)0xAD); w.Write((ushort)(10 + 2 * program.Length));
@@ -268,8 +269,10 @@ static void WriteResultSet(BinaryWriter w, (List<(string Name, bool IsInt)> Colu
 
 static void WriteNVarCharType(BinaryWriter w)
 {
-    w.Write((byte)0xE7); w.Write((ushort)0xFFFF); w.Write(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 });
+    w.Write((byte)0xE7); w.Write((ushort)0xFFFF); w.Write(Collation());
 }
+
+static byte[] Collation() => [0x09, 0x04, 0xD0, 0x00, 0x34];
 
 static void WriteString(BinaryWriter w, object? value)
 {

@@ -87,13 +87,13 @@ namespace SoltaNex.Tests
             }
         }
 
-        // One pass of the queue, as the service's timer runs it; what the stand-in delivered meanwhile.
-        public string Pass(WhatsAppService service = null)
+        // One pass of the queue, as the service's timer runs it; the lines the stand-in delivered meanwhile.
+        public string[] Pass(WhatsAppService service = null)
         {
             long mark = Length(outbox);
             typeof(WhatsAppService).GetMethod("ProcessPendingMessages", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(service ?? new WhatsAppService(), null);
             Thread.Sleep(500);
-            return Since(outbox, mark);
+            return Since(outbox, mark).Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd()).ToArray();
         }
 
         public long LogMark() => Length(LogFile);

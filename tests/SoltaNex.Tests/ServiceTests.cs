@@ -90,23 +90,23 @@ namespace SoltaNex.Tests
 
             long mark = fx.LogMark();
             var service1 = new WhatsAppService();
-            string sent = fx.Pass(service1);
-            string[] lines = sent.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] lines = fx.Pass(service1);
             Assert.Equal(4, lines.Length);
-            Assert.EndsWith("919800000001\tHi Ravi, new offers at SoltaNex Salon", lines[0].TrimEnd());
-            Assert.EndsWith("919800000002\tAsha, your Hair Spa is due at SoltaNex Salon", lines[1].TrimEnd());
-            Assert.EndsWith("919800000003\tMeena, membership ends 31-01-2027", lines[2].TrimEnd());
-            Assert.EndsWith("919800000004\tDear Kumar Traders, balance Rs. 2500 - SoltaNex Salon", lines[3].TrimEnd());
+            Assert.EndsWith("919800000001\tHi Ravi, new offers at SoltaNex Salon", lines[0]);
+            Assert.EndsWith("919800000002\tAsha, your Hair Spa is due at SoltaNex Salon", lines[1]);
+            Assert.EndsWith("919800000003\tMeena, membership ends 31-01-2027", lines[2]);
+            Assert.EndsWith("919800000004\tDear Kumar Traders, balance Rs. 2500 - SoltaNex Salon", lines[3]);
             foreach (int id in new[] { campaign, service, member, balance })
             {
                 var status = fx.Status(id);
                 Assert.Equal(("1", "Success"), (status.SendStatus, status.ReceiveStatus));
                 Assert.Matches(@"^\d\d:\d\d:\d\d$", status.ReceiveTime);
             }
-            Assert.Equal(("2", "Invalid Number"), (fx.Status(invalid).SendStatus, fx.Status(invalid).ReceiveStatus));
+            var rejected = fx.Status(invalid);
+            Assert.Equal(("2", "Invalid Number"), (rejected.SendStatus, rejected.ReceiveStatus));
             Assert.Equal(("0", "Failed"), (fx.Status(missing).SendStatus, fx.Status(missing).ReceiveStatus));
 
-            Assert.Equal("", fx.Pass(service1));
+            Assert.Empty(fx.Pass(service1));
             string log = fx.LogSince(mark);
             Assert.Equal(2, log.Split(new[] { $"Sending MessageId {missing} " }, StringSplitOptions.None).Length - 1);
             Assert.Equal(1, log.Split(new[] { $"Sending MessageId {campaign} " }, StringSplitOptions.None).Length - 1);
@@ -122,7 +122,7 @@ namespace SoltaNex.Tests
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:9");
             try
             {
-                Assert.Equal("", fx.Pass());
+                Assert.Empty(fx.Pass());
             }
             finally
             {
@@ -142,7 +142,7 @@ namespace SoltaNex.Tests
             fx.Queue("B-WAPP", "919800000002", messageType: "Image", path: photo);
             int billed = fx.Queue("PBS-WAPP", "919800000003", messageType: "Pdf", path: bill);
 
-            string[] lines = fx.Pass().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd()).ToArray();
+            string[] lines = fx.Pass();
             Assert.Equal(3, lines.Length);
             Assert.EndsWith("919800000001\tbrochure.pdf (1500 bytes) caption: Our brochure, Ravi", lines[0]);
             Assert.EndsWith("919800000002\tphoto.png (700 bytes)", lines[1]);
@@ -158,7 +158,7 @@ namespace SoltaNex.Tests
             fx.Queue("BS-WAPP", "919800000001", name: "Ravi", invoice: "B101", amount: "1500");
             fx.Queue("JMAAS-WAPP", "919800000009", name: "", invoice: "J7", oldAmount: "800", amount: "650");
 
-            string[] lines = fx.Pass().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd()).ToArray();
+            string[] lines = fx.Pass();
             Assert.Equal(2, lines.Length);
             Assert.EndsWith("919800000001\tDear Ravi, your bill B101 comes to Rs. 1500. Thank you, SoltaNex Salon", lines[0]);
             Assert.EndsWith("919800000009\tSoltaNex Salon: job J7 of Customer changed from Rs. 800 to Rs. 650", lines[1]);
@@ -173,7 +173,7 @@ namespace SoltaNex.Tests
             int points = fx.Queue("JRPS-WAPP", "919800000001", text: "You earned 50 reference points");
             int package = fx.Queue("APKGS-WAPP", "919800000002", text: "Package balance: Rs. 1200");
 
-            string[] lines = fx.Pass().Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.TrimEnd()).ToArray();
+            string[] lines = fx.Pass();
             Assert.Equal(2, lines.Length);
             Assert.EndsWith("919800000001\tYou earned 50 reference points", lines[0]);
             Assert.EndsWith("919800000002\tPackage balance: Rs. 1200", lines[1]);
