@@ -227,7 +227,7 @@ namespace SoltaNex
                             }
                             else if (msg.SMSType.Equals("BMAAS-WAPP"))//BillMemberAmtAdminSMS
                             {
-                                result = WHATSAPPAUTOMATION.SendBCAmtAdminSms(
+                                result = WHATSAPPAUTOMATION.SendBMAmtAdminSms(
                                     msg.mobile,
                                     msg.name,
                                     msg.invoiceNo,
@@ -295,7 +295,7 @@ namespace SoltaNex
                             }
                             else if (msg.SMSType.Equals("JCAAS-WAPP"))//JobCorpAmtAdminSMS
                             {
-                                result = WHATSAPPAUTOMATION.SendJobMAmtAdminSms(
+                                result = WHATSAPPAUTOMATION.SendJobCAmtAdminSms(
                                     msg.mobile,
                                     msg.name,
                                     msg.invoiceNo,
@@ -379,7 +379,7 @@ namespace SoltaNex
                             }
                             else if (msg.SMSType.Equals("ACAAS-WAPP"))//ApntCorpAmtAdminSMS
                             {
-                                result = WHATSAPPAUTOMATION.SendAppointMAmtAdminSms(
+                                result = WHATSAPPAUTOMATION.SendAppointCAmtAdminSms(
                                     msg.mobile,
                                     msg.name,
                                     msg.invoiceNo,

@@ -157,11 +157,17 @@ namespace SoltaNex.Tests
             fx.ClearQueue();
             fx.Queue("BS-WAPP", "919800000001", name: "Ravi", invoice: "B101", amount: "1500");
             fx.Queue("JMAAS-WAPP", "919800000009", name: "", invoice: "J7", oldAmount: "800", amount: "650");
+            fx.Queue("BMAAS-WAPP", "919800000009", name: "Lata", invoice: "B4471", oldAmount: "1900", amount: "2350");
+            fx.Queue("JCAAS-WAPP", "919800000009", name: "Tara", invoice: "J300", oldAmount: "700", amount: "500");
+            fx.Queue("ACAAS-WAPP", "919800000009", name: "Tara", invoice: "A90", oldAmount: "450", amount: "0");
 
             string[] lines = fx.Pass();
-            Assert.Equal(2, lines.Length);
+            Assert.Equal(5, lines.Length);
             Assert.EndsWith("919800000001\tDear Ravi, your bill B101 comes to Rs. 1500. Thank you, SoltaNex Salon", lines[0]);
             Assert.EndsWith("919800000009\tSoltaNex Salon: job J7 of Customer changed from Rs. 800 to Rs. 650", lines[1]);
+            Assert.EndsWith("919800000009\tSoltaNex Salon: bill B4471 of Lata changed from Rs. 1900 to Rs. 2350", lines[2]);
+            Assert.EndsWith("919800000009\tSoltaNex Salon: job J300 of Tara for Rs. 500 cancelled", lines[3]);
+            Assert.EndsWith("919800000009\tSoltaNex Salon: appointment A90 of Tara for Rs. 0 cancelled", lines[4]);
         }
 
         [Fact]
