@@ -157,7 +157,7 @@ namespace SoltaNex
 
                 if (forceQR || !sessionExists)
                 {
-                    wait.Until(ExpectedConditions.ElementIsVisible(By.CssSelector(csschat)));
+                    wait.Until(ExpectedConditions.ElementIsVisible(By.XPath(csschat)));
                     // Reset timestamp again after successful QR/login
                     File.WriteAllText(sessionFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
                 }
