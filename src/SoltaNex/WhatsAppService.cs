@@ -106,7 +106,7 @@ namespace SoltaNex
                 ORDER BY MessageId ASC;", conn);
 
                     SqlDataReader reader = cmd.ExecuteReader();
-                    var messages = new System.Collections.Generic.List<(int id, string mobile, string code, string name, string type, string receiverType, string msgText, string imagePdfPath, string invoiceNo, string oldAmt, string amount, string Firm, string SMSType)>();
+                    var messages = new System.Collections.Generic.List<(int id, string mobile, string code, string name, string type, string serviceName, string msgText, string imagePdfPath, string invoiceNo, string oldAmt, string amount, string Firm, string SMSType)>();
 
 
                     while (reader.Read())
@@ -161,7 +161,7 @@ namespace SoltaNex
                                 result = WHATSAPPAUTOMATION.SendBulkServiceReminderSms(
                                     msg.mobile,
                                     msg.name,
-                                    msg.receiverType,
+                                    msg.serviceName,
                                     msg.msgText,
                                     msg.type,
                                     "Whats App Automation",
@@ -173,7 +173,7 @@ namespace SoltaNex
                                 result = WHATSAPPAUTOMATION.SendBulkMembershipReminderSms(
                                     msg.mobile,
                                     msg.name,
-                                    msg.receiverType,
+                                    msg.serviceName,
                                     msg.msgText,
                                     msg.type,
                                     "Whats App Automation",
