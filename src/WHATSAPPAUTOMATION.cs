@@ -210,7 +210,7 @@ namespace SoltaNex
             }
             catch (Exception ex)
             {
-                return ex.Message.ToString();
+                return ex.Message;
             }
         }
 
@@ -528,7 +528,7 @@ namespace SoltaNex
                   con.Close();
                   url = cmd.Parameters["@SMSAPI"].Value.ToString();
 
-                smstext = smsg.ToString().Replace("{SuppName}", scname).Replace("{CustName}", scname).Replace("{Amount}", remamount).Replace("{Firm}", firm);
+                smstext = smsg.Replace("{SuppName}", scname).Replace("{CustName}", scname).Replace("{Amount}", remamount).Replace("{Firm}", firm);
 
                 driver.Navigate().GoToUrl(url + mobno);
                 Thread.Sleep(waittimelong);
